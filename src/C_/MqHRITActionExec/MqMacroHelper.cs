@@ -1,0 +1,138 @@
+using System;
+using MqCenX20;
+using MqDBTools404;
+using MqUtilsNET;
+using ADODB;
+using MqCenInt;
+using System.Text.RegularExpressions;
+using MqRulesNET;
+using MqSQL10;
+
+namespace MqHRITActionExec
+{
+    public class MqMacroHelper
+    {
+        private CMqMacroCollection macroCollection;
+
+        private struct MqFieldMacro
+        {
+            public string fieldName;
+            public MqParserItem parserItem;
+            public int fieldId;
+
+            public MqFieldMacro(string fieldName, MqParserItem parserItem, int fieldId)
+            {
+                this.fieldName = fieldName;
+                this.parserItem = parserItem;
+                this.fieldId = fieldId;
+            }
+        }
+
+        private enum FieldType
+        {
+            Regex = 1,
+            Text = 2
+        }
+
+        private void InitializeMacroCollection(CMqProject project, IMqCenApp cenApp)
+        {
+            try
+            {
+                if (this.macroCollection == null)
+                {
+                    CMqDataStore oDefDS = MqCenUtils.GetDataStore(project.GetAllDataStores(), cenDataStoreType.cenDef);
+                    string macroFolder = project.ProjectFolder;
+                    object cenAppCast = cenApp;
+
+                    this.macroCollection = new CMqMacroCollection();
+                    this.macroCollection.Initialize(ref oDefDS, ref macroFolder, ref cenAppCast);
+                }
+            }
+            catch (Exception ex)
+            {
+                throw MqEventLog.LogError(MqException.Wrap(ex));
+            }
+        }
+
+        private static bool IsNumeric(string stringToTest)
+        {
+            int result;
+
+            return int.TryParse(stringToTest, out result);
+        }
+
+        private object GetFieldValue(Recordset _issue, object fieldName)
+        {
+            try
+            {
+                return _issue.Fields[fieldName].Value;
+            }
+            catch (Exception ex)
+            {
+                throw MqEventLog.LogError(MqException.Wrap(ex));
+            }
+        }
+
+        private string TransformField(string MacroFieldName, string text, CMqProject project)
+        {
+            try
+            {
+                string sql = string.Format(Constants.SQL_SELECT_FROM_WHERE_EQUAL, Constants.SQL_ALL,
+                    MqCenUtils.BracketString(Constants.TBL_FIELD_MACRO_TRANSF),
+                    MqCenUtils.BracketString(Constants.FLD_FIELD_TYPE), "'" + (MacroFieldName ?? string.Empty).Replace("'", "''") + "' ");
+
+                cenDSConnectionReturnEnum conEnum = cenDSConnectionReturnEnum.cenDSEnsureOpenConnection;
+                Recordset rs = new Recordset();
+                CMqDataStore dataAdmin = MqCenUtils.GetDataStore(project.GetAllDataStores(), cenDataStoreType.cenDef);
+                rs.Open(sql, dataAdmin.GetConnection(conEnum));
+
+                while (!rs.EOF)
+                {
+                    var textToReplace = MqCenUtils.IfNull(rs.Fields[Constants.FLD_TEXT_TO_REPLACE]);
+                    var TransformationString = MqCenUtils.IfNull(rs.Fields[Constants.FLD_TRANSFORMATION]);
+                    int transformationType = MqCenUtils.IfNullL(rs.Fields[Constants.FLD_TRANSFTYPE].Value);
+
+                    if (transformationType == (int)FieldType.Regex)
+                    {
+                        if (textToReplace == String.Empty)
+                        {
+                            textToReplace = " ";
+                        }
+
+                        text = TagReplacementRegex(text, TransformationString, textToReplace);
+                    }
+                    else if (transformationType == (int)FieldType.Text)
+                    {
+                        if (textToReplace == String.Empty)
+                        {
+                            textToReplace = " ";
+                        }
+
+                        text = TagReplacement(text, TransformationString, textToReplace);
+                    }
+                    rs.MoveNext();
+                }
+
+                MqCenUtils.CloseRecordsetADO(rs);
+
+                return text;
+            }
+            catch (Exception ex)
+            {
+                throw MqEventLog.LogError(MqException.Wrap(ex));
+            }
+        }
+
+        private string TagReplacementRegex(string text, string Transformation, string TextToReplace)
+        {
+            text = Regex.Replace(text, Transformation, TextToReplace, RegexOptions.IgnoreCase);
+            return text;
+        }
+
+        private string TagReplacement(string text, string Transformation, string TextToReplace)
+        {
+            text = text.Replace(Transformation, TextToReplace);
+            return text;
+        }
+    }
+}
