@@ -54,6 +54,71 @@ namespace MqHRITActionExec
             }
         }
 
+        /// <summary>
+        /// Resolves the macros of a text for a record: &lt;MqField:Name&gt; (or a field ID) gives the record's value, transformed by the
+        /// field's rows of tblFieldMacroTransf; any other &lt;Name&gt; that the project's macro collection holds gives that macro's value.
+        /// </summary>
+        public string ResolveMacros(string text, bool fMacrosOnly, int recordID, CMqProject project, IMqCenApp cenApp)
+        {
+            try
+            {
+                Recordset issue = null;
+                foreach (MqParserItem item in MqParserItem.Parse(text))
+                {
+                    string value = null;
+                    if (item.Name.StartsWith(Constants.MQ_FIELD_MACRO_NAME))
+                    {
+                        string fieldName = item.Name.Substring(Constants.MQ_FIELD_MACRO_NAME.Length);
+                        MqFieldMacro fieldMacro = new MqFieldMacro(fieldName, item, IsNumeric(fieldName) ? int.Parse(fieldName) : 0);
+                        if (issue == null)
+                        {
+                            issue = OpenRecordset("SELECT * FROM [tblDts] WHERE [nID]=" + recordID, project);
+                        }
+
+                        if (!issue.EOF)
+                        {
+                            object field = fieldMacro.fieldName;
+                            if (fieldMacro.fieldId > 0)
+                            {
+                                Recordset fieldDef = OpenRecordset("SELECT [tName] FROM [tblFields] WHERE [nID]=" + fieldMacro.fieldId, project);
+                                field = fieldDef.EOF ? field : MqCenUtils.IfNull(fieldDef.Fields[0]);
+                            }
+
+                            value = TransformField(fieldMacro.fieldName, MqCenUtils.IfNull(GetFieldValue(issue, field)), project);
+                        }
+                    }
+                    else
+                    {
+                        InitializeMacroCollection(project, cenApp);
+                        string macroName = item.Name;
+                        if (this.macroCollection.Exists(ref macroName))
+                        {
+                            value = this.macroCollection.get_Item(ref macroName).GetValue(recordID);
+                        }
+                    }
+
+                    if (value != null)
+                    {
+                        text = text.Replace(item.Token, value);
+                    }
+                }
+
+                return text;
+            }
+            catch (Exception ex)
+            {
+                throw MqEventLog.LogError(MqException.Wrap(ex));
+            }
+        }
+
+        private Recordset OpenRecordset(string sql, CMqProject project)
+        {
+            cenDSConnectionReturnEnum conEnum = cenDSConnectionReturnEnum.cenDSEnsureOpenConnection;
+            Recordset rs = new Recordset();
+            rs.Open(sql, MqCenUtils.GetDataStore(project.GetAllDataStores(), cenDataStoreType.cenDat).GetConnection(conEnum));
+            return rs;
+        }
+
         private static bool IsNumeric(string stringToTest)
         {
             int result;

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 	
 namespace MqCenInt
 {
-	[System.Runtime.InteropServices.Guid("5531851A-93A0-488D-AC8F-B2C96C388472"), System.Runtime.InteropServices.TypeIdentifier(), System.Runtime.InteropServices.ComImport()]
+	[System.Runtime.InteropServices.Guid("5531851A-93A0-488D-AC8F-B2C96C388472"), System.Runtime.InteropServices.ComImport()]
 	public interface IMqERecordsMgr
 	{
         [MethodImpl(MethodImplOptions.InternalCall)]

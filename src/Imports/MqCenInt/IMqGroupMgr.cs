@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 	
 namespace MqCenInt
 {
-	[System.Runtime.InteropServices.Guid("CAE16113-36D6-4720-BB85-80CB39C119B8"), System.Runtime.InteropServices.TypeIdentifier(), System.Runtime.InteropServices.ComImport()]
+	[System.Runtime.InteropServices.Guid("CAE16113-36D6-4720-BB85-80CB39C119B8"), System.Runtime.InteropServices.ComImport()]
 	public interface IMqGroupMgr
 	{
         [MethodImpl(MethodImplOptions.InternalCall)]

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 	
 namespace MqCenInt
 {
-	[System.Runtime.InteropServices.Guid("E87F8B72-2604-4710-A49B-A9747BDB2623"), System.Runtime.InteropServices.TypeIdentifier(), System.Runtime.InteropServices.ComImport()]
+	[System.Runtime.InteropServices.Guid("E87F8B72-2604-4710-A49B-A9747BDB2623"), System.Runtime.InteropServices.ComImport()]
 	public interface IMqSQLWhereHelper
 	{
         [MethodImpl(MethodImplOptions.InternalCall)]

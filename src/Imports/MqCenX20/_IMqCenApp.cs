@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace MqCenX20
 {
-    [System.Runtime.InteropServices.Guid("0D8123F1-489E-4157-BB07-1024C1CF38F9"), System.Runtime.InteropServices.TypeIdentifier(), System.Runtime.InteropServices.ComImport()]
+    [System.Runtime.InteropServices.Guid("0D8123F1-489E-4157-BB07-1024C1CF38F9"), System.Runtime.InteropServices.ComImport()]
     public interface _IMqCenApp
     {
         [DispId(1745027079)]

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 	
 namespace MqCenX20
 {
-	[System.Runtime.InteropServices.Guid("32019109-E076-4281-BDF7-D872D0E401C6"), System.Runtime.InteropServices.TypeIdentifier(), System.Runtime.InteropServices.ComImport()]
+	[System.Runtime.InteropServices.Guid("32019109-E076-4281-BDF7-D872D0E401C6"), System.Runtime.InteropServices.ComImport()]
 	public interface _IMqRecordsMgr
 	{
         #region Methods

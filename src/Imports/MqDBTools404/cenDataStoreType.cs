@@ -1,5 +1,5 @@
 namespace MqDBTools404 {
-	[System.Runtime.InteropServices.Guid("AC25F5E6-4227-11D4-9703-00105AA730A1"), System.Runtime.InteropServices.TypeIdentifier("ac25f5e1-4227-11d4-9703-00105aa730a1", "MqDBTools404.cenDataStoreType")]
+	[System.Runtime.InteropServices.Guid("AC25F5E6-4227-11D4-9703-00105AA730A1")]
 	public enum cenDataStoreType {
 		cenClientDB = 1,
 		cenAdmin = 2,

@@ -7,7 +7,7 @@ namespace MqSQL10
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [TypeIdentifier, Guid("E8C8E368-F0AA-11D4-9773-0001032347A0"), ComImport]
+    [Guid("E8C8E368-F0AA-11D4-9773-0001032347A0"), ComImport]
     public interface _CMqMacroCollection
     {
         [DispId(1745027073), MethodImpl(MethodImplOptions.InternalCall)]

@@ -11,6 +11,13 @@ namespace MqHRITActionExec
 {
     public partial class VNAssetMgr : IVNAssetMgr
     {
+        private MqCensusSessionCore _session;
+
+        /// <summary>
+        /// The fields of a request that its user enters, copied to the asset that fulfils it.
+        /// </summary>
+        private static readonly VNDBUtils.DeclaredDtsField[] UserEnteredFields = { Asset.DtsFields.Submitter, Asset.DtsFields.Allocated_To_Person };
+
         private void Initialize()
         {
             if (_session == null)
@@ -130,7 +137,7 @@ namespace MqHRITActionExec
                         fieldVals.Add(VNAction.DtsFields.Asset_Request_ID, iAssetID);
                         fieldVals.Add(VNAction.DtsFields.RequestedAssetType, iAssetType);
                         fieldVals.Add(VNAction.DtsFields.UsageType, (int)VNAction.ActionUsageType.Mandatory);
-                        fieldVals.Add(VNAction.DtsFields.ActionType, (int)VNAction.ActionType.Local);
+                        fieldVals.Add(VNAction.DtsFields.ActionType, (int)VNAction.ActionTypeConstants.Local);
                         fieldVals.Add(VNAction.DtsFields.EventType, (int)VNAction.ActionEventInitiator.system);
                         fieldVals.Add(VNAction.DtsFields.ActionStarted, 1);
 
@@ -375,6 +382,33 @@ namespace MqHRITActionExec
             }
         }
 
+        /// <summary>
+        /// Copies the user-entered fields of the request asset to the given asset, through the project's records manager.
+        /// </summary>
+        private bool CopyTo(int iRequestAssetID, int iAssetID, CMqProject objProject)
+        {
+            try
+            {
+                IMqRecordsMgr recordsMgr = (IMqRecordsMgr)objProject.Record;
+                string fieldNames = string.Join(";", UserEnteredFields.Select(f => f.Name));
+                ADODB.Recordset rs = new MqXMLHelper().XMLStringToRecordset(recordsMgr.GetInfo(ref iRequestAssetID, ref fieldNames, null, null));
+                if (rs.EOF)
+                {
+                    return false;
+                }
+
+                string info = string.Join(";", UserEnteredFields.Select((f, i) => f.ID + "=" + MqCenUtils.URLEncode(MqCenUtils.IfNull(rs.Fields[i]))));
+                bool urlDecode = true;
+                bool updated = false;
+                return recordsMgr.Update(ref info, ref iAssetID, ref urlDecode, false, false, ref updated);
+            }
+            catch (Exception ex)
+            {
+                MqEventLog.LogError(ex);
+                return false;
+            }
+        }
+
         private static bool IsNullValue(object rowVal)
         {
             try
@@ -421,7 +455,7 @@ namespace MqHRITActionExec
                 {
                     IMqGroupMgr objGroupMgr = (IMqGroupMgr)new CMqGroupMgr();
                     objGroupMgr.Initialize(_session.DataStore(VNDataStore.DataStoreType.MainDB).MQDataStore);
-                    object[] usersGroups = objGroupMgr.GetGroups(false, (object)iEmployeeID, System.Type.Missing);
+                    object[] usersGroups = (object[])objGroupMgr.GetGroups(false, (object)iEmployeeID, System.Type.Missing);
                     string[] curGroups = sGroups.Split(';');
                     foreach (string strGroup in curGroups)
                     {

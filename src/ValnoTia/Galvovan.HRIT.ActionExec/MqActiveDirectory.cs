@@ -67,7 +67,7 @@ namespace MqHRITActionExec
             try
             {
                 string toReturn = "";
-                string starter = "\"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\DirectoryServicesAdapter.Launcher.exe\" ";
+                string starter = "\"" + Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "DirectoryServicesAdapter.Launcher.exe") + "\" ";
                 switch (actTemp.ActionTask)
                 {
                     case Constants.ACTION_TASK_CREATE_ACCOUNT:

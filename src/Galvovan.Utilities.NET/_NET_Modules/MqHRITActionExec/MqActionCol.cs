@@ -12,6 +12,7 @@ namespace MqHRITActionExec
     /// </summary>
     public partial class MqActionCol
     {
+        private List<VNAction> _lstActions;
 
         #region Constructor
 

@@ -153,6 +153,24 @@ namespace MqHRITActionExec
         }
         
         /// <summary>
+        /// Sets the employee's Employment_Status to active.
+        /// </summary>
+        private void SetEmployeeActive(int employeeID, IMqCenApp cenApp)
+        {
+            try
+            {
+                VNProject usersProject = new MqCensusSessionCore(cenApp).Projects.GetUsersProject();
+                FieldValueCollection values = new FieldValueCollection(usersProject);
+                values.Add(UserAccount.DtsFields.EmploymentStatus, (int)TerminationStatus.Active);
+                usersProject.Records.Update(employeeID, values);
+            }
+            catch (Exception ex)
+            {
+                MqEventLog.LogError(MqException.Wrap(ex));
+            }
+        }
+
+        /// <summary>
         /// Ensures all the hiring approval actions are complete.
         /// </summary>
         public bool AllHiringApprovalActionsAreComplete(int employeeID, VNDataStore actionsDat)

@@ -4,6 +4,7 @@ using MqCenX20;
 using MqDBTools404;
 using MqUtilsNET;
 using MqWebAdapter;
+using IMqRecordsMgr = MqWebAdapter.IMqRecordsMgr;
 using VNDBUtils;
 
 namespace MqHRITActionExec

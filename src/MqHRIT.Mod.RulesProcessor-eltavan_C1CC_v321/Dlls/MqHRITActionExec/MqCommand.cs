@@ -66,6 +66,7 @@ namespace MqHRITActionExec
                 {
                     fileName = parts.Value;
                     arguments = commandLine.Replace(fileName, string.Empty);
+                    fileName = fileName.Trim('"');
                 }
                 else
                 {

@@ -4,6 +4,7 @@ using VNDBUtils;
 using MqCenX20;
 using MqDBTools404;
 using MqWebAdapter;
+using IMqRecordsMgr = MqWebAdapter.IMqRecordsMgr;
 using MqUtilsNET;
 
 namespace MqHRITActionExec

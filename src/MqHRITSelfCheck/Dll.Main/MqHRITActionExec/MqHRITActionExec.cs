@@ -33,6 +33,7 @@ namespace MqHRITActionExec
 
         public void PerformActions(CMqProject actionsMqProject, IMqCenApp cenApp)
         {
+            ExecuteActions(new MqCensusSessionCore(cenApp));
         }
 
         /// <summary>
