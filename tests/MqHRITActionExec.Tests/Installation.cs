@@ -51,7 +51,8 @@ namespace ActionExecTests
         /// <summary>Adds an action record of the employee, provisioning unless the columns say otherwise.</summary>
         public void Action(int id, string columns, params object[] values)
         {
-            Sql("Actions", "INSERT INTO tblDts (nID, Employee_ID, Event_Type, " + columns + ") VALUES (" + id + ", " + Employee + ", 1, "
+            string provisioning = columns.Contains("Event_Type") ? "" : "1, ";
+            Sql("Actions", "INSERT INTO tblDts (nID, Employee_ID, " + (provisioning == "" ? "" : "Event_Type, ") + columns + ") VALUES (" + id + ", " + Employee + ", " + provisioning
                 + string.Join(", ", Array.ConvertAll(values, v => v is string ? MqUtilsNET.MqCenUtils.Quote(v) : Convert.ToString(v))) + ")");
         }
 
