@@ -9,9 +9,9 @@ using Microsoft.Data.Sqlite;
 
 namespace ADODB
 {
-    public enum CursorTypeEnum { adOpenUnspecified = -1, adOpenForwardOnly = 0, adOpenKeyset = 1 }
+    public enum CursorTypeEnum { adOpenUnspecified = -1, adOpenKeyset = 1 }
 
-    public enum LockTypeEnum { adLockUnspecified = -1, adLockReadOnly = 1, adLockOptimistic = 3 }
+    public enum LockTypeEnum { adLockUnspecified = -1, adLockOptimistic = 3 }
 
     public enum StringFormatEnum { adClipString = 2 }
 

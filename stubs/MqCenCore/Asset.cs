@@ -21,8 +21,8 @@ namespace MqCenCore
 
     public enum ProvActionEvType
     {
-        Provision = 1,
-        Deprovision = 2
+        Provision = MqHRITActionExec.actionEventType.provisioning,
+        Deprovision = MqHRITActionExec.actionEventType.deprovisioning
     }
 
     public enum usageType_Const

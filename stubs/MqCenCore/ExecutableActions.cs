@@ -35,19 +35,16 @@ namespace MqCenCore
             get { return _session.Projects.Get(VNProject.ProjTemplate.Actions).DataStore(VNDataStore.DataStoreType.Dts); }
         }
 
-        /// <summary>Adds a Waiting row for each action that has none yet; returns how many were added.</summary>
-        public int AddToBeExecuted(int[] actionIDs)
+        /// <summary>Adds a Waiting row for each action that has none yet.</summary>
+        public void AddToBeExecuted(int[] actionIDs)
         {
-            int added = 0;
             foreach (int actionID in actionIDs)
             {
                 if (MqCenUtils.IfNullL(Actions.ExecuteScalar("SELECT COUNT(*) FROM [tblActionExec] WHERE [nActionID]=" + actionID)) == 0)
                 {
                     Actions.ExecuteScalar("INSERT INTO [tblActionExec] ([nActionID], [nStatus]) VALUES (" + actionID + ", " + (int)VNAction.ExecutionStatus.Waiting + ")");
-                    added++;
                 }
             }
-            return added;
         }
 
         /// <summary>Queues the resource's actions (tblActRes) for that status (0 = all) and event type; a deprovisioning marks the resource 9.</summary>
@@ -56,7 +53,8 @@ namespace MqCenCore
             Asset asset = new Asset(_session.Projects.Get(VNProject.ProjTemplate.Assets), resourceID);
             int[] defined = asset.GetDefinedActionIDs(resourceStatus);
             int[] actionIDs = defined.Length == 0 ? defined : Actions.Execute_GetIDs("SELECT [nID] FROM [tblDts] WHERE [nID] IN (" + string.Join(",", defined) + ") AND [" + VNAction.DtsFields.EventType.Name + "]=" + (int)type);
-            if (AddToBeExecuted(actionIDs) > 0 && type == VNAction.EventTypeEnum.Deprovision)
+            AddToBeExecuted(actionIDs);
+            if (type == VNAction.EventTypeEnum.Deprovision)
             {
                 asset.SetProvisioningStatus(Asset.STATUS_WAITING_FOR_DEPROVISIONING);
             }

@@ -8,13 +8,11 @@ namespace MqCenCore
 {
     public class RequestAction
     {
-        private readonly VNProject _assetProject;
         private readonly VNProject _actionsProject;
         private DtsRecord _record;
 
         public RequestAction(VNProject assetProject, VNProject actionsProject, int actionID)
         {
-            _assetProject = assetProject;
             _actionsProject = actionsProject;
             ID = actionID;
         }

@@ -30,13 +30,13 @@ namespace MqUtilsNET
         /// <summary>Logs the exception and hands it back, so that it can be thrown.</summary>
         public static Exception LogError(Exception ex)
         {
-            Write("Error", ex.ToString());
+            Write("Error", ex.GetBaseException().GetType().Name + ": " + ex.Message);
             return ex;
         }
 
         private static void Write(string kind, string message)
         {
-            Console.Error.WriteLine(DateTime.Now.ToString(CenUtilsNETConstants.DATETIME_OUTPUT_FORMAT) + " " + kind + ": " + message);
+            Console.Error.WriteLine(DateTime.Now.ToString(CenUtilsNETConstants.DATETIME_OUTPUT_FORMAT) + " " + kind + ": " + message.Replace(Environment.NewLine, " "));
         }
     }
 
