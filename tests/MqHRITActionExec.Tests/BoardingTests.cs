@@ -46,17 +46,19 @@ namespace ActionExecTests
             {
                 string yesterday = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd");
                 string tomorrow = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd");
-                inst.Sql("Census", "INSERT INTO tblUser (nID, tName, End_Date, End_Time) VALUES (7, 'Leaving', '" + yesterday + "', '09:00:00'), (8, 'Staying', '" + tomorrow + "', '09:00:00')");
+                inst.Sql("Census", "INSERT INTO tblUser (nID, tName, End_Date, End_Time) VALUES (7, 'Leaving', '" + yesterday + "', '09:00:00'), (8, 'Staying', '" + tomorrow + "', '09:00:00'), "
+                    + "(9, 'Left last year', '" + DateTime.Now.AddYears(-1).ToString("yyyy-MM-dd") + "', '09:00:00'); UPDATE tblUser SET Employment_Status=3 WHERE nID=9");
                 inst.Sql("Assets", "INSERT INTO tblDts (nID, Status, nUsageType, tShowInSummary) VALUES (40, 9, 1, '-1');"
                     + "INSERT INTO tblEmpRes VALUES (7, 40, 0); INSERT INTO tblActRes VALUES (40, 1, 5)");
                 inst.Action(1, "Action_Type, Event_Type, Command", 1, 2, "true");
-                inst.Sql("Actions", "INSERT INTO tblDts (nID, Employee_ID, Event_Type, Action_Type, Command) VALUES (2, 8, 2, 1, 'true')");
+                inst.Sql("Actions", "INSERT INTO tblDts (nID, Employee_ID, Event_Type, Action_Type, Command) VALUES (2, 8, 2, 1, 'true'), (3, 9, 2, 1, 'true')");
                 inst.Run();
                 Assert.Equal("3|1", inst.Text("Census", "SELECT Employment_Status || '|' || bLoginDisabled FROM tblUser WHERE nID=7"));
                 Assert.Equal(2, inst.Status(1));
                 Assert.Equal(5L, inst.Sql("Assets", "SELECT Status FROM tblDts WHERE nID=40"));
                 Assert.Equal("|", inst.Text("Census", "SELECT IFNULL(Employment_Status, '') || '|' || IFNULL(bLoginDisabled, '') FROM tblUser WHERE nID=8"));
                 Assert.Equal(-1, inst.Status(2));
+                Assert.Equal(-1, inst.Status(3));
             }
         }
 
@@ -66,7 +68,7 @@ namespace ActionExecTests
             using (Installation inst = new Installation())
             {
                 inst.Sql("Census", "INSERT INTO tblUser (nID, tName) VALUES (7, 'Hired')");
-                inst.Action(1, "Action_Type, nUsageType", 6, 1);
+                inst.Action(1, "Action_Type, Event_Type, nUsageType", 6, 3, 1);
                 inst.Action(2, "Action_Type, Command", 1, "true");
                 inst.Sql("Actions", "INSERT INTO tblActionExec (nActionID, nStatus) VALUES (1, 0)");
                 inst.Run();
@@ -87,7 +89,7 @@ namespace ActionExecTests
             {
                 inst.Sql("Assets", "INSERT INTO tblDts (nID, nUsageType, tShowInSummary) VALUES (40, 1, '-1');"
                     + "INSERT INTO tblEmpRes VALUES (7, 40, 0); INSERT INTO tblActRes VALUES (40, 2, 4)");
-                inst.Action(1, "Action_Type, nUsageType", 6, 1);
+                inst.Action(1, "Action_Type, Event_Type, nUsageType", 6, 3, 1);
                 inst.Action(2, "Action_Type, Command", 1, "true");
                 inst.Sql("Actions", "INSERT INTO tblActionExec (nActionID, nStatus) VALUES (1, 1), (2, 2)");
                 inst.Run();

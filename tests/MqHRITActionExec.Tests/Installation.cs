@@ -72,8 +72,8 @@ namespace ActionExecTests
             new MqHRITActionExec.MqHRITActionExec().AddActionsToBeExecuted(Store("Assets"), Store("Actions"), employeeID, type, App);
         }
 
-        /// <summary>One scheduled pass, which must log no error; returns what it logged.</summary>
-        public string Run()
+        /// <summary>One scheduled pass, which must log no error but the one expected; returns what it logged.</summary>
+        public string Run(string expectedError = null)
         {
             TextWriter error = Console.Error;
             StringWriter log = new StringWriter();
@@ -86,7 +86,14 @@ namespace ActionExecTests
             {
                 Console.SetError(error);
             }
-            Assert.DoesNotContain("Error:", log.ToString());
+            if (expectedError == null)
+            {
+                Assert.DoesNotContain("Error:", log.ToString());
+            }
+            else
+            {
+                Assert.Contains(expectedError, log.ToString());
+            }
             return log.ToString();
         }
 

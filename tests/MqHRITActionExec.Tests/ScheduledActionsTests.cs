@@ -45,6 +45,23 @@ namespace ActionExecTests
         }
 
         [Fact]
+        public void CommandThatCannotStartWaitsAndOneWithMuchOutputRunsToItsEnd()
+        {
+            using (Installation inst = new Installation())
+            {
+                string target = Path.Combine(inst.Folder, "done");
+                inst.Action(1, "Action_Type, Command", 1, "no-such-program");
+                inst.Action(2, "Action_Type, Command", 1, "sh -c \"seq 100000 && touch " + target + "\"");
+                inst.AddActions(Installation.Employee, actionEventType.provisioning);
+                inst.Run("Error: Win32Exception");
+                Assert.Equal(0, inst.Status(1));
+                Assert.Equal(2, inst.Status(2));
+                WaitFor(() => File.Exists(target));
+                Assert.True(File.Exists(target));
+            }
+        }
+
+        [Fact]
         public void SendEmailQueuesTheResolvedMailAndCompletes()
         {
             using (Installation inst = new Installation())
@@ -169,12 +186,12 @@ namespace ActionExecTests
                 string launcherLog = Path.Combine(AppContext.BaseDirectory, "DirectoryServicesAdapter.Launcher.log");
                 File.Delete(launcherLog);
                 inst.Action(1, "Action_Type, Action_Task, AD_Domain, AD_Username, AD_OU, AD_First_Name, AD_Last_Name, AD_Password, AD_Home_Directory",
-                    7, 1, "corp", "jdoe", "Sales", "John", "Doe", "pw", "/home/jdoe");
+                    7, 1, "corp", "jdoe", "Sales", "John \"Jack\"", "Doe", "pw", "/home/jdoe");
                 inst.AddActions(Installation.Employee, actionEventType.provisioning);
                 inst.Run();
                 Assert.Equal(2, inst.Status(1));
                 WaitFor(() => File.Exists(launcherLog));
-                Assert.Contains("/new /d=corp /ou=Sales /u=jdoe /up=" + "pw".Encrypt() + " /fn=John /ln=Doe /a= /ap= /hd=/home/jdoe /l=eventlog /p=encrypted /s=ad", File.ReadAllText(launcherLog));
+                Assert.Contains("/new /d=corp /ou=Sales /u=jdoe /up=" + "pw".Encrypt() + " /fn=John \"Jack\" /ln=Doe /a= /ap= /hd=/home/jdoe /l=eventlog /p=encrypted /s=ad", File.ReadAllText(launcherLog));
             }
         }
 

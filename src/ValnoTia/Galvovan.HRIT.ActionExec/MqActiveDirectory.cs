@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using ADODB;
 using MqCenCore;
 using MqDBTools404;
@@ -71,25 +72,25 @@ namespace MqHRITActionExec
                 switch (actTemp.ActionTask)
                 {
                     case Constants.ACTION_TASK_CREATE_ACCOUNT:
-                        toReturn = starter + "/new " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/ou=\"" + actTemp.ADActionInfo.OU + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/up=\"" + actTemp.ADActionInfo.Password.Encrypt() + "\" " + "/fn=\"" + actTemp.ADActionInfo.FirstName + "\" " + "/ln=\"" + actTemp.ADActionInfo.LastName + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" " + "/hd=\"" + actTemp.ADActionInfo.HomeDirectory + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/new " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/ou=\"" + Escape(actTemp.ADActionInfo.OU) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/up=\"" + Escape(actTemp.ADActionInfo.Password.Encrypt()) + "\" " + "/fn=\"" + Escape(actTemp.ADActionInfo.FirstName) + "\" " + "/ln=\"" + Escape(actTemp.ADActionInfo.LastName) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" " + "/hd=\"" + Escape(actTemp.ADActionInfo.HomeDirectory) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
                         break;
                     case Constants.ACTION_TASK_DISABLE_ACCOUNT:
-                        toReturn = starter + "/disable " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/disable " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
                         break;
                     case Constants.ACTION_TASK_DELETE_ACCOUNT:
-                        toReturn = starter + "/delete " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/delete " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
                         break;
                     case Constants.ACTION_TASK_ENABLE_ACCOUNT:
-                        toReturn = starter + "/enable " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/enable " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
                         break;
                     case Constants.ACTION_TASK_ASSIGN_TO_OU:
-                        toReturn = starter + "/changeOU " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/ou=\"" + actTemp.ADActionInfo.OU + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/changeOU " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/ou=\"" + Escape(actTemp.ADActionInfo.OU) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
                         break;
                     case Constants.ACTION_TASK_ADD_TO_GROUP:
-                        toReturn = starter + "/addGroup " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/grp=\"" + actTemp.ADActionInfo.GroupName + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/addGroup " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/grp=\"" + Escape(actTemp.ADActionInfo.GroupName) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
                         break;
                     case Constants.ACTION_TASK_REMOVE_FROM_GROUP:
-                        toReturn = starter + "/remGroup " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/grp=\"" + actTemp.ADActionInfo.GroupName + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/remGroup " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/grp=\"" + Escape(actTemp.ADActionInfo.GroupName) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
                         break;
                     case Constants.ACTION_TASK_CHANGE_PWD:
                         if (actTemp.EventType == (int)ProvActionEvType.Provision)
@@ -104,14 +105,14 @@ namespace MqHRITActionExec
                             actTemp.Asset.ClearPassword();
                         }
                         MqEventLog.LogInformation("MqActiveDirectory.GetCommandLine On: ACTION_TASK_CHANGE_PWD", MqEventLog.EventLogLevel.DetailedDebug, "GetCommandLine", "C:\\V_319\\Main\\Dlls\\MqHRITActionExec\\MqActiveDirectory.cs");
-                        toReturn = starter + "/changePass " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/up=\"" + actTemp.ADActionInfo.Password.Encrypt() + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/changePass " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/up=\"" + Escape(actTemp.ADActionInfo.Password.Encrypt()) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
 
                         break;
                     case Constants.ACTION_TASK_RESET_PWD:
-                        toReturn = starter + "/resetPass " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/resetPass " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
                         break;
                     case Constants.ACTION_TASK_SET_HOME_DIR:
-                        toReturn = starter + "/sethomedirectory " + "/d=\"" + actTemp.ADActionInfo.Domain + "\" " + "/u=\"" + actTemp.ADActionInfo.UserName + "\" " + "/a=\"" + actTemp.ADActionInfo.PrivilegedUserName + "\" " + "/ap=\"" + actTemp.ADActionInfo.PrivilegedUserPwd + "\" " + "/hd=\"" + actTemp.ADActionInfo.HomeDirectory + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
+                        toReturn = starter + "/sethomedirectory " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" " + "/hd=\"" + Escape(actTemp.ADActionInfo.HomeDirectory) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
                         break;
                 }
                 return toReturn;
@@ -121,6 +122,14 @@ namespace MqHRITActionExec
                 MqEventLog.LogError(MqException.Wrap(ex));
                 return "";
             }
+        }
+
+        /// <summary>
+        /// Escapes a value for its quoted argument: a quote gets a backslash, and the backslashes before a quote or at the end are doubled.
+        /// </summary>
+        private static string Escape(string value)
+        {
+            return Regex.Replace(Regex.Replace(value ?? "", "(\\\\*)\"", "$1$1\\\""), "(\\\\+)$", "$1$1");
         }
     }
 }

@@ -107,7 +107,7 @@ namespace MqHRITActionExec
                     actTemp.ExecStatus = VNAction.ExecutionStatus.Successful;
                     actTemp.ExecEnd = DateTime.Now;
                     
-                    checkApprovalStatus = actTemp.EventType == (int) actionEventType.provisioning;
+                    checkApprovalStatus = actTemp.EventType == (int) actionEventType.hiringApproval;
                 }
                 bool toReturn = actTemp.Save(actionsDB.MQDataStore);
                 if (checkApprovalStatus)
@@ -219,7 +219,7 @@ namespace MqHRITActionExec
             {
                 var tmpstr = "";
 
-                var sSQL = "SELECT [nID] FROM [tblDts] WHERE [Employee_ID]=" + employeeID + " AND [nUsageType]=" + (int) usageType_Const.ACTION_OBJ_TYPE_ACTION + " AND [Event_Type]=" + (int) actionEventType.provisioning;
+                var sSQL = "SELECT [nID] FROM [tblDts] WHERE [Employee_ID]=" + employeeID + " AND [nUsageType]=" + (int) usageType_Const.ACTION_OBJ_TYPE_ACTION + " AND [Event_Type]=" + (int) actionEventType.hiringApproval;
 
                 object obRecordsAffected = null;
                 cenDSConnectionReturnEnum connMode = cenDSConnectionReturnEnum.cenDSEnsureOpenConnection;

@@ -65,7 +65,7 @@ namespace MqHRITActionExec
                 if (parts.Success && parts.Index == 0)
                 {
                     fileName = parts.Value;
-                    arguments = commandLine.Replace(fileName, string.Empty);
+                    arguments = commandLine.Substring(fileName.Length);
                     fileName = fileName.Trim('"');
                 }
                 else
@@ -99,10 +99,11 @@ namespace MqHRITActionExec
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
                 p.Start();
+                p.BeginOutputReadLine();
             }
             catch (Exception ex)
             {
-                MqEventLog.LogError(MqException.Wrap(ex));
+                throw MqEventLog.LogError(MqException.Wrap(ex));
             }
         }
     }

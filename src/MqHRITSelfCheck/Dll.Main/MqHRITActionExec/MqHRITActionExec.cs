@@ -7,6 +7,7 @@ using MqUtilsNET;
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using VNDBUtils;
 
@@ -22,6 +23,11 @@ namespace MqHRITActionExec
         private const string ACTIONS_PROJECT_NAME = "Actions";
         private const int USERS_PROJECT_ID = 8;
         private const int RESOURCE_PROJECT_ID = 15;
+
+        /// <summary>
+        /// The employees that this run marked terminated.
+        /// </summary>
+        private int[] _terminatedEmpIds = new int[0];
 
         /// <summary>
         /// Constructor
@@ -162,7 +168,7 @@ namespace MqHRITActionExec
                 if ((object)resourcesDat != null && (object)actionsDat != null)
                 {
                     int[] actionIDs = GetActionIDs(employeeID, type, actionsDat);
-                    MqEventLog.LogInformation("actionIDs=" + actionIDs);
+                    MqEventLog.LogInformation("actionIDs=" + string.Join(",", actionIDs ?? new int[0]));
                     if (actionIDs != null)
                     {
                         ExecutableActions execActions = new ExecutableActions(session);
@@ -247,6 +253,7 @@ namespace MqHRITActionExec
 
                     MqEventLog.LogInformation("sql=" + sql);
                     int[] empIds = usersDB.Execute_GetIDs(sql);
+                    _terminatedEmpIds = empIds;
 
                     FieldValueCollection fvColl = new FieldValueCollection(session.Projects.GetUsersProject());
                     fvColl.Add(UserAccount.DtsFields.EmploymentStatus, (int)TerminationStatus.Terminated);
@@ -268,7 +275,7 @@ namespace MqHRITActionExec
             {
                 string tableName = GetJobTable(session);
                 string sql = "SELECT [nID], [Job_Position], [Job_Title], [Department], [Unit], [End_Date], [End_Time] " +
-                    "FROM [" + tableName + "] WHERE [Employment_Status]=" + (int)TerminationStatus.Terminated;
+                    "FROM [" + tableName + "] WHERE [Employment_Status]=" + (int)TerminationStatus.Terminated + " AND [nID] IN (" + string.Join(",", _terminatedEmpIds.DefaultIfEmpty(0)) + ")";
                 DataSet ds = usersDB.ExecuteQuery(sql);
                 return ds;
             }
