@@ -145,15 +145,30 @@ namespace ActionExecTests
         }
 
         [Fact]
+        public void TicketNotCreatedInLogAndExecuteModeWaits()
+        {
+            using (Installation inst = new Installation())
+            {
+                inst.Setting("ActionEventExeLocEnum", 3);
+                TicketSettings(inst, "ChangeMgmtProject", "ChangeMgmt");
+                inst.Action(1, "Action_Type, Ticket_Default_Values", 4, "1=Laptop;999=x");
+                inst.AddActions(Installation.Employee, actionEventType.provisioning);
+                inst.Run("no column named 999");
+                Assert.Contains("Running Action 1 in log mode", inst.LogFile());
+                Assert.Equal(0, inst.Status(1));
+            }
+        }
+
+        [Fact]
         public void ManualActivityStartsItsRecordAndCompletesWhenTheRecordCloses()
         {
             using (Installation inst = new Installation())
             {
-                inst.Action(1, "Action_Type, Comments, Summary", 5, "Set up desk for <MqField:Employee_ID>", "Desk");
+                inst.Action(1, "Action_Type, Comments, Summary", 5, "Set up desk; chair=yes for <MqField:Employee_ID>", "Desk");
                 inst.AddActions(Installation.Employee, actionEventType.provisioning);
                 inst.Run();
                 Assert.Equal(1, inst.Status(1));
-                Assert.Equal("5|1|Set up desk for 7|Desk", inst.Text("Actions", "SELECT nStateID || '|' || Action_Started || '|' || Comments || '|' || Summary FROM tblDts WHERE nID=1"));
+                Assert.Equal("5|1|Set up desk; chair=yes for 7|Desk", inst.Text("Actions", "SELECT nStateID || '|' || Action_Started || '|' || Comments || '|' || Summary FROM tblDts WHERE nID=1"));
                 inst.Run();
                 Assert.Equal(1, inst.Status(1));
                 inst.Sql("Actions", "UPDATE tblDts SET nStateID=2 WHERE nID=1");

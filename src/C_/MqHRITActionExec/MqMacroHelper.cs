@@ -60,9 +60,9 @@ namespace MqHRITActionExec
         /// </summary>
         public string ResolveMacros(string text, bool fMacrosOnly, int recordID, CMqProject project, IMqCenApp cenApp)
         {
+            Recordset issue = null;
             try
             {
-                Recordset issue = null;
                 foreach (MqParserItem item in MqParserItem.Parse(text))
                 {
                     string value = null;
@@ -82,6 +82,7 @@ namespace MqHRITActionExec
                             {
                                 Recordset fieldDef = OpenRecordset("SELECT [tName] FROM [tblFields] WHERE [nID]=" + fieldMacro.fieldId, project);
                                 field = fieldDef.EOF ? field : MqCenUtils.IfNull(fieldDef.Fields[0]);
+                                MqCenUtils.CloseRecordsetADO(fieldDef);
                             }
 
                             value = TransformField(fieldMacro.fieldName, MqCenUtils.IfNull(GetFieldValue(issue, field)), project);
@@ -108,6 +109,13 @@ namespace MqHRITActionExec
             catch (Exception ex)
             {
                 throw MqEventLog.LogError(MqException.Wrap(ex));
+            }
+            finally
+            {
+                if (issue != null)
+                {
+                    MqCenUtils.CloseRecordsetADO(issue);
+                }
             }
         }
 

@@ -20,7 +20,7 @@ namespace MqHRITActionExec
             try
             {
                 bool result = false;
-                bool bSaved = false;
+                bool bSaved = true;
                 int lngRecordId = actTemp.ID;
                 string strFields = "Comments;Summary";
                 actTemp.ExecStart = DateTime.Now;
@@ -34,10 +34,11 @@ namespace MqHRITActionExec
                     Recordset rec = xmlhelper.XMLStringToRecordset(strResult);
                     if (!rec.EOF)
                     {
-                        strSaveInfo += ";627=" + MqCenUtils.IfNull(rec.Fields[0]) + ";862=" + MqCenUtils.IfNull(rec.Fields[1]);
                         MqMacroHelper macroHelper = new MqMacroHelper();
-                        strSaveInfo = macroHelper.ResolveMacros(strSaveInfo, false, actTemp.ID, actionsProject, cenApp);
+                        strSaveInfo += ";627=" + MqCenUtils.URLEncode(macroHelper.ResolveMacros(MqCenUtils.IfNull(rec.Fields[0]), false, actTemp.ID, actionsProject, cenApp))
+                            + ";862=" + MqCenUtils.URLEncode(macroHelper.ResolveMacros(MqCenUtils.IfNull(rec.Fields[1]), false, actTemp.ID, actionsProject, cenApp));
                     }
+                    MqCenUtils.CloseRecordsetADO(rec);
                 }
 
                 bool bRecordSaved = false;
@@ -46,9 +47,12 @@ namespace MqHRITActionExec
                     MqEventLog.LogInformation("Calling log to file" + Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\ActionExecLogs\");
                     MqLogToFile logger = new MqLogToFile(cenApp);
                     logger.LogAction("Running Action " + actTemp.ID + " in log mode - Connect Action would have been updated with " + strSaveInfo);
-                    actTemp.ExecStatus = VNAction.ExecutionStatus.actExecLogged;
-                    actTemp.ExecEnd = DateTime.Now;
-                    result = actTemp.Save(actionsDB);
+                    if (execMode == MqCenCore.ExecutableActions.ExecuteMode.cenExecuteModeTestExecution)
+                    {
+                        actTemp.ExecStatus = VNAction.ExecutionStatus.actExecLogged;
+                        actTemp.ExecEnd = DateTime.Now;
+                        result = actTemp.Save(actionsDB);
+                    }
                 }
 
                 if (execMode == MqCenCore.ExecutableActions.ExecuteMode.cenExecuteModeNormal || execMode == MqCenCore.ExecutableActions.ExecuteMode.cenExecuteModeLogExecPaths)

@@ -119,8 +119,7 @@ namespace MqHRITActionExec
             }
             catch (Exception ex)
             {
-                MqEventLog.LogError(MqException.Wrap(ex));
-                return "";
+                throw MqEventLog.LogError(MqException.Wrap(ex));
             }
         }
 

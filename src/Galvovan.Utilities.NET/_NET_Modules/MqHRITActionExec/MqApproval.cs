@@ -67,9 +67,12 @@ namespace MqHRITActionExec
                 {
                     var logFile = new MqLogToFile(cenApp);
                     logFile.LogAction("Running Action " + actTemp.ID + " in log mode - Approval action would have been updated with " + entryString);
-                    actTemp.ExecStatus = VNAction.ExecutionStatus.Successful;
-                    actTemp.ExecEnd = DateTime.Now;
-                    res = actTemp.Save(actionsDB);
+                    if (execMode == ExecutableActions.ExecuteMode.LogOnly)
+                    {
+                        actTemp.ExecStatus = VNAction.ExecutionStatus.Successful;
+                        actTemp.ExecEnd = DateTime.Now;
+                        res = actTemp.Save(actionsDB);
+                    }
                 }
                 
                 if ((execMode ==ExecutableActions.ExecuteMode.AllLogging) || (execMode == ExecutableActions.ExecuteMode.ExecuteOnly))

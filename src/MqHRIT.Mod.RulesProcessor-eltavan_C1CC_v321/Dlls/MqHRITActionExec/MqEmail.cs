@@ -88,8 +88,14 @@ namespace MqHRITActionExec
             object[] amQueueAddFieldNames = { Constants.FLD_ID, Constants.FLD_FROM, Constants.FLD_RECIPIENTS, Constants.FLD_CC, Constants.FLD_SUBJECT, Constants.FLD_BODY_TEXT, Constants.FLD_mATTACHMENTS, Constants.FLD_HTML_BODY, Constants.FLD_REPLY_TO, Constants.FLD_MESSAGE_ID, Constants.FLD_REQUIRE_RECEIPT };
             object[] amQueueAddFieldValues = { id, from, recipients, cc, subject, bodyText, attachments, htmlBodyInt, replyTo, messageID, requireReceiptInt };
 
-            rstTable.AddNew(amQueueAddFieldNames, amQueueAddFieldValues);
-            rstTable.Close();
+            try
+            {
+                rstTable.AddNew(amQueueAddFieldNames, amQueueAddFieldValues);
+            }
+            finally
+            {
+                rstTable.Close();
+            }
         }
     }
 }

@@ -33,10 +33,13 @@ namespace MqHRITActionExec
                         var log = new MqLogToFile(cenApp);
                         log.LogAction("Running Action " + actTemp.ID + " in log mode - Ticket would have been created in " + project + " with " + ticketParams);
 
-                        actTemp.ExecStatus = VNAction.ExecutionStatus.Success;
-                        actTemp.ExecEnd = DateTime.Now;
+                        if (execMode == ExecutableActions.ExecuteMode.Log)
+                        {
+                            actTemp.ExecStatus = VNAction.ExecutionStatus.Success;
+                            actTemp.ExecEnd = DateTime.Now;
 
-                        blnReturn = actTemp.Save(actionsDB);
+                            blnReturn = actTemp.Save(actionsDB);
+                        }
                     }
 
                     if (execMode == ExecutableActions.ExecuteMode.Execute || execMode == ExecutableActions.ExecuteMode.LogAndExecute)
