@@ -59,6 +59,7 @@ namespace MqCenCore
         public void CloseSession()
         {
             _projects = null;
+            CenSessionApp = null;
         }
     }
 

@@ -35,12 +35,13 @@ namespace ActionExecTests
             {
                 inst.Sql("Assets", AssetType + RequestAsset);
                 inst.Sql("Census", "INSERT INTO tblGroupMembers VALUES (5, 7)");
-                int id = new VNAssetMgr().GenerateRequestAction(30, 50, inst.Store("Assets"), inst.Project(16), assetRequestType.request);
+                VNAssetMgr manager = new VNAssetMgr();
+                int id = manager.GenerateRequestAction(30, 50, inst.Store("Assets"), inst.Project(16), assetRequestType.request);
                 Assert.Equal("Asset Request|Request for Laptop|9|7|7|3|9;12||2|2|1|50|30|1",
                     inst.Text("Actions", "SELECT tName || '|' || Summary || '|' || Submitter || '|' || Requested_Asset_Owner || '|' || Employee_ID || '|' || Owner || '|' || "
                         + "Voters_ID1 || '|' || IFNULL(Voters_ID2, '') || '|' || Priority || '|' || Request_Status || '|' || Minimum_Voters || '|' || Asset_Request_ID || '|' || "
                         + "Requested_Asset_Type || '|' || Action_Started FROM tblDts WHERE nID=" + id));
-                int role = new VNAssetMgr().GenerateRequestAction(30, 50, inst.Store("Assets"), inst.Project(16), assetRequestType.role);
+                int role = manager.GenerateRequestAction(30, 50, inst.Store("Assets"), inst.Project(16), assetRequestType.role);
                 Assert.Equal(3L, inst.Sql("Actions", "SELECT Request_Status FROM tblDts WHERE nID=" + role));
             }
         }
@@ -71,14 +72,16 @@ namespace ActionExecTests
         {
             using (Installation inst = new Installation())
             {
-                inst.Sql("Assets", RequestAsset);
+                inst.Sql("Assets", RequestAsset + "UPDATE tblDts SET Number_Requested=2 WHERE nID=50");
                 inst.Sql("Actions", "INSERT INTO tblDts (nID, Asset_Request_ID, Requested_Asset_Type, Request_Status) VALUES (60, 50, 30, 3)");
                 inst.Run();
                 Assert.Equal("", inst.Text("Actions", "SELECT Number_Fulfilled FROM tblDts WHERE nID=60"));
-                inst.Sql("Assets", "INSERT INTO tblDts (nID, Asset_Type, Status) VALUES (41, 30, 1)");
+                inst.Sql("Assets", "INSERT INTO tblDts (nID, Asset_Type, Status) VALUES (41, 30, 1), (42, 30, 1)");
                 inst.Run();
                 Assert.Equal("7|2", inst.Text("Assets", "SELECT Allocated_To_Person || '|' || Status FROM tblDts WHERE nID=41"));
                 Assert.Equal("1|41", inst.Text("Actions", "SELECT Number_Fulfilled || '|' || Allocated_Asset_ID FROM tblDts WHERE nID=60"));
+                inst.Run();
+                Assert.Equal("2|42", inst.Text("Actions", "SELECT Number_Fulfilled || '|' || Allocated_Asset_ID FROM tblDts WHERE nID=60"));
             }
         }
 
@@ -93,6 +96,10 @@ namespace ActionExecTests
                 Assert.True(new VNAssetAllocation().SetAllocatedTotals(70, inst.Project(15)));
                 Assert.Equal("6|4|10|150.5|15.05|4", inst.Text("Assets", "SELECT Current_Quantity || '|' || Total_Allocated || '|' || Total_Purchased || '|' || "
                     + "Total_Costs_Over_Time || '|' || Average_Total_Cost_Per_Unit || '|' || Amount_to_Order FROM tblDts WHERE nID=70"));
+
+                inst.Sql("Purchases", "DROP TABLE tblDts");
+                Assert.False(new VNAssetAllocation().SetAllocatedTotals(70, inst.Project(15)));
+                Assert.Equal("6|10", inst.Text("Assets", "SELECT Current_Quantity || '|' || Total_Purchased FROM tblDts WHERE nID=70"));
             }
         }
     }

@@ -164,7 +164,7 @@ namespace MqHRITActionExec
             catch (Exception ex)
             {
                 MqEventLog.LogError(ex);
-                return 0;
+                throw;
             }
         }
 
@@ -192,7 +192,7 @@ namespace MqHRITActionExec
             catch (Exception ex)
             {
                 MqEventLog.LogError(ex);
-                return 0;
+                throw;
             }
         }
 
@@ -206,7 +206,7 @@ namespace MqHRITActionExec
             catch (Exception ex)
             {
                 MqEventLog.LogError(ex);
-                return null;
+                throw;
             }
         }
     }

@@ -33,6 +33,7 @@ namespace MqHRITActionExec
             if (_session != null)
             {
                 _session.CloseSession();
+                _session = null;
             }
         }
 
@@ -507,7 +508,7 @@ namespace MqHRITActionExec
                             MqEventLog.LogInformation($"allocatedAssetID={allocatedAssetID}");
                             if (allocatedAssetID > 0)
                             {
-                                act.UpdateFulfillment(1, 1, allocatedAssetID);
+                                act.UpdateFulfillment(act.GetNumFulfilled() + 1, assetProject.Records.GetRecord(act.AssetRequestID).GetFieldValueL(Asset.DtsFields.Number_Requested), allocatedAssetID);
                             }
                         }
                     }
