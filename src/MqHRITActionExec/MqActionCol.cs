@@ -84,7 +84,7 @@ namespace MqHRITActionExec
                     query += " AND (" + where + ")";
                 }
                 query += " ORDER BY [A].[nID]";
-                MqEventLog.LogInformation("Load Actions Col with " + query, MqEventLog.EventLogLevel.DetailedDebug, "Load", "C:\\V_319\\Main\\Dlls\\MqHRITActionExec\\MqActionCol.cs");
+                MqEventLog.LogInformation("Load Actions Col with " + query, MqEventLog.EventLogLevel.DetailedDebug);
                 using (DataTable dt = actionsDB.ExecuteQuery(query).Tables[0])
                 {
                     if (dt.Rows.Count > 0)

@@ -96,7 +96,7 @@ namespace MqHRITActionExec
                         if (actTemp.EventType == (int)ProvActionEvType.Provision)
                         {
                             actTemp.ADActionInfo.Password = PasswordGenerator.GenerateAlphanumeric();
-                            actTemp.Asset.Password = (actTemp.ADActionInfo.Password).Encrypt();
+                            actTemp.Asset.Password = actTemp.ADActionInfo.Password.Encrypt();
                             actTemp.Asset.SavePassword();
                         }
                         else if (actTemp.EventType == (int)ProvActionEvType.Deprovision)
@@ -104,7 +104,7 @@ namespace MqHRITActionExec
                             actTemp.ADActionInfo.Password = string.Empty;
                             actTemp.Asset.ClearPassword();
                         }
-                        MqEventLog.LogInformation("MqActiveDirectory.GetCommandLine On: ACTION_TASK_CHANGE_PWD", MqEventLog.EventLogLevel.DetailedDebug, "GetCommandLine", "C:\\V_319\\Main\\Dlls\\MqHRITActionExec\\MqActiveDirectory.cs");
+                        MqEventLog.LogInformation("MqActiveDirectory.GetCommandLine On: ACTION_TASK_CHANGE_PWD", MqEventLog.EventLogLevel.DetailedDebug);
                         toReturn = starter + "/changePass " + "/d=\"" + Escape(actTemp.ADActionInfo.Domain) + "\" " + "/u=\"" + Escape(actTemp.ADActionInfo.UserName) + "\" " + "/up=\"" + Escape(actTemp.ADActionInfo.Password.Encrypt()) + "\" " + "/a=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserName) + "\" " + "/ap=\"" + Escape(actTemp.ADActionInfo.PrivilegedUserPwd) + "\" /l=\"eventlog\" /p=\"encrypted\" /s=\"ad\"";
 
                         break;
