@@ -57,8 +57,8 @@ namespace MqHRITActionExec
                 Field expiryDateField = projAssets.Fields.GetField(Asset.DtsFields.ExpiryDate);
                 if (expiryDateField != null)
                 {
-                    string whereClause = "SELECT [" + Asset.FLD_ID + "] FROM [tblDts] WHERE [" + ((DtsFieldDef)expiryDateField).Name + "] <=" + MqCenUtils.FormatValue(System.DateTime.Now.ToString(MqUtilsNET.CenUtilsNETConstants.DATETIME_OUTPUT_FORMAT), 109, assetsDB.ProviderType, false) + " AND [Asset_Sub_status] = " + (int)SubState.Active +"";
-                    ds = assetsDB.ExecuteQuery(whereClause);
+                    string sql = "SELECT [" + Asset.FLD_ID + "] FROM [tblDts] WHERE [" + ((DtsFieldDef)expiryDateField).Name + "] <=" + MqCenUtils.FormatValue(System.DateTime.Now.ToString(MqUtilsNET.CenUtilsNETConstants.DATETIME_OUTPUT_FORMAT), 109, assetsDB.ProviderType, false) + " AND [Asset_Sub_status] = " + (int)SubState.Active;
+                    ds = assetsDB.ExecuteQuery(sql);
                 }
                 return ds;
             }

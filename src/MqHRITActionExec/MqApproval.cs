@@ -101,11 +101,11 @@ namespace MqHRITActionExec
         {
             try
             {
-                int timestapcId = actTemp.ID;
+                int actionID = actTemp.ID;
                 bool checkApprovalStatus = false;
 
-                int sta = MqCenUtils.IfNullL(project.Records.GetRecord(timestapcId).GetFieldValue(VNAction.DtsFields.State));
-                if (sta == (int) VNAction.ActionState.Closed)
+                int state = MqCenUtils.IfNullL(project.Records.GetRecord(actionID).GetFieldValue(VNAction.DtsFields.State));
+                if (state == (int) VNAction.ActionState.Closed)
                 {
                     actTemp.ExecStatus = VNAction.ExecutionStatus.Successful;
                     actTemp.ExecEnd = DateTime.Now;
@@ -142,7 +142,6 @@ namespace MqHRITActionExec
                     objActionMgr.AddActionsToBeExecuted(objProject.DataStore(VNDataStore.DataStoreType.CMGroups).MQDataStore,
                         objProject.DataStore(VNDataStore.DataStoreType.Dts).MQDataStore, employeeID,
                         actionEventType.provisioning, session.CenSessionApp);
-                    CmqRecordsMgr recordsMgr = new CmqRecordsMgr();
                     SetEmployeeActive(employeeID, session.CenSessionApp);
                     
                 }
@@ -186,7 +185,7 @@ namespace MqHRITActionExec
                 if (hiringApprovalActions != "")
                 {
                     var query = "SELECT [nActionID] FROM [tblActionExec] WHERE nActionID IN (" + hiringApprovalActions +
-                                ") AND [nStatus]<>" + (int) VNAction.ExecutionStatus.Successful + "";
+                                ") AND [nStatus]<>" + (int) VNAction.ExecutionStatus.Successful;
                     DataSet ds = actionsDat.ExecuteQuery(query);
 
                     if (ds.Tables[0] != null)

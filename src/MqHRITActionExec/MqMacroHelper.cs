@@ -134,11 +134,11 @@ namespace MqHRITActionExec
             return int.TryParse(stringToTest, out result);
         }
 
-        private object GetFieldValue(Recordset _issue, object fieldName)
+        private object GetFieldValue(Recordset issue, object fieldName)
         {
             try
             {
-                return _issue.Fields[fieldName].Value;
+                return issue.Fields[fieldName].Value;
             }
             catch (Exception ex)
             {

@@ -34,8 +34,8 @@ namespace MqHRITActionExec
             try
             {
                 MqEventLog.LogInformation("TriggerExecuteByAsset "+iAssetID+" "+iEventType);
-                ExecutableActions actionGroups = new ExecutableActions(new MqCensusSessionCore(oCenApp));
-                actionGroups.AddToBeExecuted(iAssetID, iEventType);
+                ExecutableActions execActions = new ExecutableActions(new MqCensusSessionCore(oCenApp));
+                execActions.AddToBeExecuted(iAssetID, iEventType);
                 return true;
             }
             catch (Exception e)

@@ -41,7 +41,7 @@ namespace MqHRITActionExec
                 }
                 else
                 {
-                    MqEventLog.LogWarning($"In SetAllocatedTotals, failed to open session");
+                    MqEventLog.LogWarning("In SetAllocatedTotals, failed to open session");
                 }
             }
             catch (Exception ex)
@@ -91,7 +91,7 @@ namespace MqHRITActionExec
         {
             try
             {
-                int maxLongQty = 0;
+                int lngMaxQty = 0;
 
                 // Initialize ref params
                 lngTotalPurchased = 0;
@@ -100,7 +100,6 @@ namespace MqHRITActionExec
                 costTotal = 0;
                 avgUnitCost = 0;
                 lngAmountToOrder = 0;
-                int lngMaxQty = 0;
 
                 lngTotalPurchased = this.GetTotalPurchased(ref costTotal, assetID, assetProject);
                 lngTotalAllocated = this.GetTotalAllocated(assetID, assetProject);
@@ -109,7 +108,7 @@ namespace MqHRITActionExec
                 DtsRecord rec = assetProject.Records.GetRecord(assetID);
                 if (rec != null)
                 {
-                    maxLongQty = rec.GetFieldValueL(Asset.DtsFields.Maximum_Quantity);
+                    lngMaxQty = rec.GetFieldValueL(Asset.DtsFields.Maximum_Quantity);
                 }
 
                 if (lngTotalPurchased > 0)
@@ -118,7 +117,6 @@ namespace MqHRITActionExec
                 }
 
                 lngCurrentStock = lngTotalPurchased - lngTotalAllocated;
-                lngMaxQty = maxLongQty;
 
                 lngAmountToOrder = lngMaxQty - lngCurrentStock;
                 if (lngAmountToOrder < 0)
