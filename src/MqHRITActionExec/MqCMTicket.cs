@@ -22,7 +22,7 @@ namespace MqHRITActionExec
 
                 actTemp.ExecStart = DateTime.Now;
 
-                if (userName != "" && sessionInfo.ToString() != "" && project.ToString() != "")
+                if (userName != "" && sessionInfo != "" && project != "")
                 {
                     MqMacroHelper oMacroHelper = new MqMacroHelper();
 
@@ -86,7 +86,7 @@ namespace MqHRITActionExec
                 bool blnTicketChange = false;
                 bool blnReturn = false;
 
-                if (userName != "" && sessionInfo.ToString() != "" && project.ToString() != "")
+                if (userName != "" && sessionInfo != "" && project != "")
                 {
                     var cmInfo = oRecordManager.GetInfo(cmID, ticketInfoParams, project, userName, password);
 

@@ -22,7 +22,7 @@ namespace MqHRITActionExec
 
                 actTemp.ExecStart = DateTime.Now;
 
-                if (userName != "" && sessionInfo.ToString() != "" && project.ToString() != "")
+                if (userName != "" && sessionInfo != "" && project != "")
                 {
                     MqMacroHelper oMacroHelper = new MqMacroHelper();
 
@@ -87,7 +87,7 @@ namespace MqHRITActionExec
                 bool blnTicketChange = false;
                 bool blnReturn = false;
 
-                if (userName != "" && sessionInfo.ToString() != "" && project.ToString() != "")
+                if (userName != "" && sessionInfo != "" && project != "")
                 {
                     var htInfo = oRecordManager.GetInfo(htID, ticketInfoParams, project, userName, password);
 

@@ -165,7 +165,7 @@ namespace MqHRITActionExec
             try
             {
                 MqEventLog.LogInformation("In AddActionsToBeExecuted");
-                if ((object)resourcesDat != null && (object)actionsDat != null)
+                if (resourcesDat != null && actionsDat != null)
                 {
                     int[] actionIDs = GetActionIDs(employeeID, type, actionsDat);
                     MqEventLog.LogInformation("actionIDs=" + string.Join(",", actionIDs ?? new int[0]));
@@ -240,7 +240,7 @@ namespace MqHRITActionExec
             try
             {
                 MqEventLog.LogInformation("In SetStatusForTerminatedEmployeeJobs");
-                MqCenInt.IMqSQLWhereHelper objSQLWhereHelper = (MqCenInt.IMqSQLWhereHelper)new MqSQL10.CMqSQLWhereHelper();
+                MqCenInt.IMqSQLWhereHelper objSQLWhereHelper = new MqSQL10.CMqSQLWhereHelper();
 
                 string dateStr = objSQLWhereHelper.FormatValue(DateTime.Now.ToString(), 8, usersDB.ProviderType, false);
                 string timeStr = objSQLWhereHelper.FormatValue(DateTime.Now.ToString(), 101, usersDB.ProviderType, false);
@@ -523,12 +523,12 @@ namespace MqHRITActionExec
 
                 int newStatus = STATUS_PROVISIONED;
 
-                string statusWhereClause = "(([Status] NOT IN (" + newStatus + ", " + 5 + ", " + 9 + ")) OR [Status] IS NULL)";
+                string statusWhereClause = "(([Status] NOT IN (" + newStatus + ", " + (int)Asset.AssetStatus.inactive + ", 9)) OR [Status] IS NULL)";
                 if (type == actionEventType.deprovisioning)
                 {
                     //try to deprovision
-                    newStatus = 5;
-                    statusWhereClause = "([Status]=" + 9 + ")";
+                    newStatus = (int)Asset.AssetStatus.inactive;
+                    statusWhereClause = "([Status]=9)";
                 }
                 //only set status on assets that are to be shown in Summary
                 string sql = "SELECT [tblDts].[nID], [tblActRes].[nActID], [tblEmpRes].[nEmpID] " +
@@ -552,7 +552,7 @@ namespace MqHRITActionExec
                         MqApproval appr = new MqApproval();
                         if (type != actionEventType.provisioning || appr.AllHiringApprovalActionsAreComplete(employeeID, actDatDB))
                         {
-                            Asset asset = new Asset(session.Projects.Get((VNProject.ProjTemplate)RESOURCE_PROJECT_ID), resourceID);
+                            Asset asset = new Asset(session.Projects.Get(VNProject.ProjTemplate.Assets), resourceID);
 
                             if (dr["nActID"] == null || dr["nActID"] == DBNull.Value)
                             {
@@ -587,17 +587,17 @@ namespace MqHRITActionExec
             try
             {
                 bool retVal = false;
-                Asset asset = new Asset(session.Projects.Get((VNProject.ProjTemplate)RESOURCE_PROJECT_ID), resourceID);
+                Asset asset = new Asset(session.Projects.Get(VNProject.ProjTemplate.Assets), resourceID);
 
                 int[] actionIDs = asset.GetDefinedActionIDs(resourceStatus);
                 if (actionIDs != null)
                 {
-                    string actionIDsStr = string.Join<int>(",", actionIDs);
+                    string actionIDsStr = string.Join(",", actionIDs);
                     MqEventLog.LogInformation("actionIDs for " + resourceID + "=" + actionIDsStr);
                     if (actionIDsStr != "")
                     {
                         sql = "SELECT Count([nActionID]) FROM [tblActionExec] WHERE [nActionID] IN(" + actionIDsStr + ")" +
-                            " AND [nStatus]<>" + ((int)VNAction.ExecutionStatus.Completed).ToString("d");
+                            " AND [nStatus]<>" + (int)VNAction.ExecutionStatus.Completed;
                         retVal = MqCenUtils.IfNullL(actionsDat.ExecuteScalar(sql)) == 0;
                     }
                     else
@@ -651,7 +651,7 @@ namespace MqHRITActionExec
                     foreach (int assetID in assetIDs)
                     {
                         ExecutableActions execActions = new ExecutableActions(session);
-                        execActions.AddToBeExecuted(assetID, 5, VNAction.EventTypeEnum.Deprovision);
+                        execActions.AddToBeExecuted(assetID, (int)Asset.AssetStatus.inactive, VNAction.EventTypeEnum.Deprovision);
                     }
                 }
 

@@ -24,7 +24,7 @@ namespace MqHRITActionExec
                 int lngRecordId = actTemp.ID;
                 string strFields = "Comments;Summary";
                 actTemp.ExecStart = DateTime.Now;
-                IMqRecordsMgr recManager = ((IMqRecordsMgr)actionsProject.Record);
+                IMqRecordsMgr recManager = (IMqRecordsMgr)actionsProject.Record;
                 string strSaveInfo = "21=5;835=1";
                 string strResult = recManager.GetInfo(ref lngRecordId, ref strFields);
 

@@ -65,7 +65,7 @@ namespace MqHRITActionExec
                     {
                         if (CopyTo(iRequestAssetID, iAllocatedAssetID, assetProject.MqProject))
                         {
-                            int iRequestedFor = (int)(MqCenUtils.IfNullL(GetValueOfField(assetProject.MqProject, iRequestAssetID, Asset.DtsFields.Allocated_To_Person.Name)));
+                            int iRequestedFor = MqCenUtils.IfNullL(GetValueOfField(assetProject.MqProject, iRequestAssetID, Asset.DtsFields.Allocated_To_Person.Name));
                             if (iRequestedFor > 0)
                             {
                                 bRet = new AssetAllocator().AllocateToPerson(iRequestedFor, iAllocatedAssetID, assetProject.MqProject, cenApp);
@@ -280,7 +280,7 @@ namespace MqHRITActionExec
 
                     if (!ApprovalNotRequired(iRequestedForID, noApproversToken))
                     {
-                        MultiChoiceValues assetRequestApprovers = new MultiChoiceValues((string)appGroupsToken);
+                        MultiChoiceValues assetRequestApprovers = new MultiChoiceValues(appGroupsToken);
 
                         DtsRecord srcRec = new DtsRecord(_session, _session.OpenProject(VNProject.ProjTemplate.eAssets), iRequestedAsset);
                         assetRequestApprovers.ResolveMacros(srcRec, true);
@@ -454,9 +454,9 @@ namespace MqHRITActionExec
 
                 if (iEmployeeID > 0 && sGroups != "")
                 {
-                    IMqGroupMgr objGroupMgr = (IMqGroupMgr)new CMqGroupMgr();
+                    IMqGroupMgr objGroupMgr = new CMqGroupMgr();
                     objGroupMgr.Initialize(_session.DataStore(VNDataStore.DataStoreType.MainDB).MQDataStore);
-                    object[] usersGroups = (object[])objGroupMgr.GetGroups(false, (object)iEmployeeID, System.Type.Missing);
+                    object[] usersGroups = (object[])objGroupMgr.GetGroups(false, iEmployeeID, System.Type.Missing);
                     string[] curGroups = sGroups.Split(';');
                     foreach (string strGroup in curGroups)
                     {
@@ -468,13 +468,13 @@ namespace MqHRITActionExec
                     }
                 }
                 return bRet;
-                    }
-                    catch (Exception ex)
-                    {
-                        MqEventLog.LogError(ex);
-                        return false;
-                    }
-                }
+            }
+            catch (Exception ex)
+            {
+                MqEventLog.LogError(ex);
+                return false;
+            }
+        }
 
         /// <summary>
         /// Called by the AssetServices every couple of minutes. Looks for RequestActions in the pending state and allocates if appropriate.
@@ -484,8 +484,6 @@ namespace MqHRITActionExec
         {
             try
             {
-                bool rc = true;
-
                 // Get all pending requests
                 VNProject assetProject = cenSess.Projects.Get(VNProject.ProjTemplate.eAssets);
                 VNProject actionsProject = cenSess.Projects.Get(VNProject.ProjTemplate.eActions);
@@ -514,7 +512,7 @@ namespace MqHRITActionExec
                     }
                 }
 
-                return rc;
+                return true;
             }
             catch (Exception ex)
             {
