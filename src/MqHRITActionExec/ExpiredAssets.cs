@@ -1,23 +1,9 @@
 using System;
 using System.Data;
-using System.Linq.Expressions;
-using System.Net.Mime;
-using System.Reflection;
 using System.Runtime.InteropServices;
-using ADODB;
-using MqDBTools404;
 using MqCenCore;
-using MqRulesNET;
 using MqUtilsNET;
-using MqWebAdapter;
 using VNDBUtils;
-using Activator = System.Activator;
-using CmqDataStore = MqDBTools404.CMqDataStore;
-using CmqDataStoreCollection = MqDBTools404.CMqDataStoreCollection;
-using CmqProject = MqCenX20.CMqProject;
-using CmqRecordsMgr = MqCenX20.CMqRecordsMgr;
-using IMqCenApp = MqCenX20.IMqCenApp;
-using IMqRecordsMgr = MqCenX20.IMqRecordsMgr;
 
 namespace MqHRITActionExec
 {

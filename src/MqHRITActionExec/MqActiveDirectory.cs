@@ -2,24 +2,16 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using ADODB;
 using MqCenCore;
 using MqDBTools404;
 using MqUtilsNET;
-using VNDBUtils;
-using Activator = System.Activator;
-using CmqDataStore = MqDBTools404.CMqDataStore;
-using CmqDataStoreCollection = MqDBTools404.CMqDataStoreCollection;
-using CmqProject = MqCenX20.CMqProject;
-using CmqRecordsMgr = MqCenX20.CMqRecordsMgr;
-using IMqCenApp = MqCenX20.IMqCenApp;
-using IMqRecordsMgr = MqCenX20.IMqRecordsMgr;
+using MqCenX20;
 
 namespace MqHRITActionExec
 {
     internal class MqActiveDirectory
     {
-        public bool HandleADTask(IMqCenApp cenApp, CmqProject actionsProject,
+        public bool HandleADTask(IMqCenApp cenApp, CMqProject actionsProject,
             VNAction actTemp, CMqDataStore actionsDB, ExecutableActions.ExecuteMode execMode)
         {
             try
@@ -63,7 +55,7 @@ namespace MqHRITActionExec
         /// <summary>
         /// Gets the command line.
         /// </summary>
-        private string GetCommandLine(VNAction actTemp, CmqProject project)
+        private string GetCommandLine(VNAction actTemp, CMqProject project)
         {
             try
             {

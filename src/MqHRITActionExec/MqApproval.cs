@@ -1,22 +1,10 @@
 using System;
 using System.Data;
-using System.Linq;
-using System.Linq.Expressions;
-using System.Reflection;
-using System.Text;
-using ADODB;
 using MqCenCore;
 using MqDBTools404;
 using MqUtilsNET;
-using MqWebAdapter;
 using VNDBUtils;
-using Activator = System.Activator;
-using CmqDataStore = MqDBTools404.CMqDataStore;
-using CmqDataStoreCollection = MqDBTools404.CMqDataStoreCollection;
-using CmqProject = MqCenX20.CMqProject;
-using CmqRecordsMgr = MqCenX20.CMqRecordsMgr;
-using IMqCenApp = MqCenX20.IMqCenApp;
-using IMqRecordsMgr = MqCenX20.IMqRecordsMgr;
+using MqCenX20;
 
 namespace MqHRITActionExec
 {
@@ -33,7 +21,7 @@ namespace MqHRITActionExec
 
         #endregion
 
-        public bool HandleStartApprovalAction(IMqCenApp cenApp, VNAction actTemp, CMqDataStore actionsDB, CmqProject actionsProject, ExecutableActions.ExecuteMode execMode)
+        public bool HandleStartApprovalAction(IMqCenApp cenApp, VNAction actTemp, CMqDataStore actionsDB, CMqProject actionsProject, ExecutableActions.ExecuteMode execMode)
         {
             try
             {

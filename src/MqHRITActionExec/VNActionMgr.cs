@@ -1,20 +1,7 @@
 using System;
-using System.Linq.Expressions;
-using System.Net.Mime;
 using System.Runtime.InteropServices;
-using ADODB;
 using MqCenCore;
-using MqDBTools404;
 using MqUtilsNET;
-using MqWebAdapter;
-using VNDBUtils;
-using Activator = System.Activator;
-using CmqDataStore = MqDBTools404.CMqDataStore;
-using CmqDataStoreCollection = MqDBTools404.CMqDataStoreCollection;
-using CmqProject = MqCenX20.CMqProject;
-using CmqRecordsMgr = MqCenX20.CMqRecordsMgr;
-using IMqCenApp = MqCenX20.IMqCenApp;
-using IMqRecordsMgr = MqCenX20.IMqRecordsMgr;
 
 namespace MqHRITActionExec
 {
