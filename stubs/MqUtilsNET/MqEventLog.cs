@@ -1,6 +1,5 @@
 // Stand-in for Census's MqUtilsNET library: the event log, one line an entry on standard error.
 using System;
-using System.Runtime.CompilerServices;
 
 namespace MqUtilsNET
 {
@@ -13,7 +12,7 @@ namespace MqUtilsNET
             DetailedDebug
         }
 
-        public static void LogInformation(string message, EventLogLevel level = EventLogLevel.cenEventLogLevelDetailed, [CallerMemberName] string method = "", [CallerFilePath] string file = "")
+        public static void LogInformation(string message, EventLogLevel level = EventLogLevel.cenEventLogLevelDetailed)
         {
             Write("Information", message);
         }
